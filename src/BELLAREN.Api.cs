@@ -54,7 +54,7 @@ namespace BELLAREN.Api {
         public Session(string servicepath, string username, string password) {
             this.ServicePath = servicepath;
             if (servicepath != null && servicepath.ToLower().EndsWith("bellaren.api.asmx")) {
-                this.ServicePath = servicepath.Substring(0, (servicepath.Length - 16));
+                this.ServicePath = servicepath.Substring(0, (servicepath.Length - 17));
             }
             this.UserName = username;
             this.Password = password;
@@ -325,6 +325,7 @@ namespace BELLAREN.Api {
                     if ((BELLAREN.Api.Service.HandleError(e) != true)) {
                         CreateWorkflowResult rslt = ((CreateWorkflowResult)(e.Result.ReturnValue));
                         Workflow _wf = rslt.Workflow;
+                        _wf.Session = this;
                         ProjectTasks _tsks = rslt.Tasks;
                         e1.Workflow = _wf;
                         e1.Tasks = _tsks;

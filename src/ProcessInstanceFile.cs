@@ -55,9 +55,8 @@ namespace BELLAREN.Api
             // without "}-" throws IndexOutOfRangeException.
             this.processInstance = task.PiGuId;
             this.session = task.Session;
-            // A display name that itself contains "}-" is cut off at that point, since only the
-            // second split segment is kept.
-            var n = name.Split(new string[] { "}-" }, StringSplitOptions.None);
+            // Only the first "}-" splits, so a display name that itself contains "}-" is kept whole.
+            var n = name.Split(new string[] { "}-" }, 2, StringSplitOptions.None);
             this.Name = n[1];
             this.InternalName = name;
         }
@@ -66,7 +65,7 @@ namespace BELLAREN.Api
         {
             this.processInstance = pi.GuId;
             this.session = pi.session;
-            var n = name.Split(new string[] { "}-" }, StringSplitOptions.None);
+            var n = name.Split(new string[] { "}-" }, 2, StringSplitOptions.None);
             this.Name = n[1];
             this.InternalName = name;
         }

@@ -65,7 +65,7 @@ namespace BELLAREN.Api
         public void GetProcessInstances(List<string> names, DateTime startDate, DateTime endDate, ProcessInstanceState states, List<string> attributes, object userdata = null)
         {
 
-            // Session is null unless the workflow came through Workflows.Load, which sets it.
+            // Session is set by Workflows.Load and Session.CreateWorkflow on the workflows they hand out.
             Service.CallFunction(Session, "GetProcessInstances",
                 new object[] { names, startDate, endDate, states, attributes},
                 (s, e) =>

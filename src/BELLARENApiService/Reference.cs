@@ -90,6 +90,7 @@ namespace BELLAREN.Api.BELLARENApiService {
         public WSSoapClient() {
         }
         
+#if NETFRAMEWORK
         public WSSoapClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
         }
@@ -102,6 +103,7 @@ namespace BELLAREN.Api.BELLARENApiService {
                 base(endpointConfigurationName, remoteAddress) {
         }
         
+#endif
         public WSSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }
