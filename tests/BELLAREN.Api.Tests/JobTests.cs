@@ -10,7 +10,8 @@ using static BELLAREN.Api.Tests.ServerFixture;
 namespace BELLAREN.Api.Tests
 {
     /// <summary>
-    /// One test a job, through the library's public API against the stand-in server.
+    /// One test a job, then the rules that need a server, through the library's public API
+    /// against the stand-in server.
     /// </summary>
     [Collection("server")]
     public class JobTests
