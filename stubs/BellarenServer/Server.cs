@@ -352,8 +352,8 @@ namespace BellarenServer
 
         private void RunTask(Task task)
         {
-            StoredInstance si = instances.FirstOrDefault(i => i.Instance.GuId == task.PiGuId);
-            Step step = si == null ? null : si.Steps.FirstOrDefault(s => s.Task != null && s.Task.GuId == task.GuId && s.Done == false);
+            StoredInstance si = FindInstance(task.PiGuId);
+            Step step = si.Steps.FirstOrDefault(s => s.Task != null && s.Task.GuId == task.GuId && s.Done == false);
             if (step == null) { throw new Exception("The task is not open: " + task.GuId); }
             foreach (ProcessInstanceAttribute a in task.Attributes) { si.Instance.Attributes.SetValue(a.Name, a.Value); }
             foreach (ProcessInstanceFile f in task.Files) { si.Instance.Files.Add(f); }
