@@ -18,6 +18,9 @@ namespace BellarenServer
     {
         const string Ns = "http://www.workflow-server.example/wsapi";
         const string SoapNs = "http://schemas.xmlsoap.org/soap/envelope/";
+        // Made once: an XmlSerializer built with an XmlRootAttribute is not cached by the framework.
+        static readonly XmlSerializer ArgSerializer = new XmlSerializer(typeof(object), new XmlRootAttribute("anyType") { Namespace = Ns });
+        static readonly XmlSerializer ResultSerializer = new XmlSerializer(typeof(object), new XmlRootAttribute("GenericExecuteResult") { Namespace = Ns });
 
         static int Main(string[] args)
         {
@@ -91,11 +94,9 @@ namespace BellarenServer
         static void Soap(Server server, HttpListenerContext ctx)
         {
             XElement call = XDocument.Load(ctx.Request.InputStream).Descendants(XName.Get("GenericExecute", Ns)).First();
-            var argSerializer = new XmlSerializer(typeof(object), new XmlRootAttribute("anyType") { Namespace = Ns });
             XElement args = call.Element(XName.Get("args", Ns));
-            object[] fnargs = args == null ? new object[0] : args.Elements().Select(a => argSerializer.Deserialize(a.CreateReader())).ToArray();
+            object[] fnargs = args == null ? new object[0] : args.Elements().Select(a => ArgSerializer.Deserialize(a.CreateReader())).ToArray();
             object result = server.Call(Guid.Parse(call.Element(XName.Get("sessionid", Ns)).Value), call.Element(XName.Get("fn", Ns)).Value, fnargs);
-            var resultSerializer = new XmlSerializer(typeof(object), new XmlRootAttribute("GenericExecuteResult") { Namespace = Ns });
             using (var body = new MemoryStream())
             {
                 using (XmlWriter w = XmlWriter.Create(body, new XmlWriterSettings() { Encoding = new UTF8Encoding(false) }))
@@ -103,7 +104,7 @@ namespace BellarenServer
                     w.WriteStartElement("s", "Envelope", SoapNs);
                     w.WriteStartElement("s", "Body", SoapNs);
                     w.WriteStartElement("GenericExecuteResponse", Ns);
-                    resultSerializer.Serialize(w, new ServiceResult(result).ToTransport());
+                    ResultSerializer.Serialize(w, new ServiceResult(result).ToTransport());
                     w.WriteEndElement();
                     w.WriteEndElement();
                     w.WriteEndElement();
