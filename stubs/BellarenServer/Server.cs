@@ -145,8 +145,7 @@ namespace BellarenServer
 
         public byte[] FileContent(Guid pi, string internalName)
         {
-            StoredInstance si = instances.FirstOrDefault(i => i.Instance.GuId == pi);
-            ProcessInstanceFile file = si == null ? null : si.Instance.Files.FirstOrDefault(f => f.InternalName == internalName);
+            ProcessInstanceFile file = instances.Where(i => i.Instance.GuId == pi).SelectMany(i => i.Instance.Files).FirstOrDefault(f => f.InternalName == internalName);
             return file == null ? null : file.Content;
         }
 
