@@ -616,6 +616,8 @@ namespace BELLAREN.Api {
         }
         
         public bool GetSessionForNTMLUser() {
+            // This sign-in does not use the SOAP client, so it is closed first.
+            this.CloseClient();
             try {
                 // The NTLM sign-in is a plain synchronous HTTP GET rather than a SOAP call. The
                 // callback therefore runs on the calling thread before this method returns. The
@@ -687,6 +689,7 @@ namespace BELLAREN.Api {
                 BELLAREN.Api.BackendCallFinishedEventArgs e = new BackendCallFinishedEventArgs();
                 e.UserData = this.UserData;
                 e.Error = ex;
+                this.CloseClient();
                 if ((this.backendCallFinished != null)) {
                     this.backendCallFinished(this, e);
                 }
@@ -729,6 +732,7 @@ namespace BELLAREN.Api {
                 backendEvent.UserData = this.UserData;
                 backendEvent.Error = tmpex;
             }
+            this.CloseClient();
             if ((this.backendCallFinished != null)) {
                 this.backendCallFinished(this, backendEvent);
             }
@@ -755,8 +759,22 @@ namespace BELLAREN.Api {
                 backendEvent.UserData = this.UserData;
                 backendEvent.Error = ex;
             }
+            this.CloseClient();
             if ((this.backendCallFinished != null)) {
                 this.backendCallFinished(this, backendEvent);
+            }
+        }
+        
+        /// <summary>
+        /// Closes the SOAP client once its call has finished, so its channel and connections are
+        /// released. A client that cannot be closed, a faulted one among them, is aborted instead.
+        /// </summary>
+        private void CloseClient() {
+            try {
+                this.Client.Close();
+            }
+            catch (System.Exception) {
+                this.Client.Abort();
             }
         }
         

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.NetworkInformation;
 using System.Xml.Linq;
 using Xunit;
 using static BELLAREN.Api.Tests.ServerFixture;
@@ -75,6 +76,12 @@ namespace BELLAREN.Api.Tests
             return e.Url;
         }
 
+        private int OpenConnections()
+        {
+            int port = new Uri(url).Port;
+            return IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections().Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+        }
+
         private static string TempFile(string content)
         {
             string path = Path.GetTempFileName();
@@ -126,7 +133,10 @@ namespace BELLAREN.Api.Tests
         public void LoadWorkflowById()
         {
             Session s = SignIn();
+            int open = OpenConnections();
             Assert.Equal("Purchase request", LoadWorkflow(s, 1).Name);
+            // Each call's client is closed once the call has finished, and holds no connection.
+            Assert.True(OpenConnections() <= open);
             var e = Wait<Workflows.WorkflowLoadedEventEventArgs>(done => { s.Workflows.WorkflowLoaded += (o, a) => done(a); s.Workflows.Load(999); });
             Assert.Contains("999", e.Error.Message);
             Assert.Null(e.Workflow);
