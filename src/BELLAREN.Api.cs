@@ -175,7 +175,7 @@ namespace BELLAREN.Api {
                     if ((this.loginCompleted != null)) {
                         this.loginCompleted(this, e1);
                     }
-                }, ((object)(null)));
+                }, null);
         }
         
         /// <summary>
@@ -205,7 +205,7 @@ namespace BELLAREN.Api {
         /// Only the local id is cleared, and no call is made to the server.
         /// </summary>
         public void Logout() {
-            this.SessionId = new System.Guid();
+            this.SessionId = System.Guid.Empty;
         }
 
         public Workflows Workflows {
@@ -591,8 +591,8 @@ namespace BELLAREN.Api {
             }
             // Both limits are set to int.MaxValue so large task lists are not rejected by the
             // binding's default message size.
-            binding.MaxBufferSize = 2147483647;
-            binding.MaxReceivedMessageSize = 2147483647;
+            binding.MaxBufferSize = int.MaxValue;
+            binding.MaxReceivedMessageSize = int.MaxValue;
             System.ServiceModel.EndpointAddress endpoint = new System.ServiceModel.EndpointAddress(this.TheSession.GetServiceUrl());
             BELLAREN.Api.BELLARENApiService.WSSoapClient client = new BELLAREN.Api.BELLARENApiService.WSSoapClient(binding, endpoint);
             // A client whose channel is already faulted cannot be used. It is aborted and a fresh
@@ -601,7 +601,6 @@ namespace BELLAREN.Api {
                 System.Diagnostics.Debugger.Log(2, "WSCL", (System.DateTime.Now.ToString("HH:mm:ss,fff") + " Frontend - ERROR Inner Channel Faulted - Resetting\n"));
                 client.Abort();
                 ((System.IDisposable)(client)).Dispose();
-                client = null;
                 client = new BELLAREN.Api.BELLARENApiService.WSSoapClient(binding, endpoint);
             }
             if ((timeout == System.TimeSpan.Zero)) {
@@ -639,7 +638,7 @@ namespace BELLAREN.Api {
                     // below reports it as the error.
                     System.Xml.XmlNode node = docElement.ChildNodes[0];
                     string val = node.Value;
-                    System.Guid sessionId = new System.Guid()                    ;
+                    System.Guid sessionId;
                     // TryParse's return value is ignored. Text that does not parse leaves
                     // Guid.Empty, which the session then stores, so IsLoggedIn stays false with no
                     // error reported.
@@ -809,12 +808,12 @@ namespace BELLAREN.Api {
         }
         
         public static bool CallFunction(BELLAREN.Api.Session session, string function, object[] fnargs, BELLAREN.Api.ServiceFinishedEvent callback) {
-            return BELLAREN.Api.Service.CallFunction(session, function, fnargs, callback, ((object)(null)));
+            return BELLAREN.Api.Service.CallFunction(session, function, fnargs, callback, null);
         }
         
         public static bool CallFunction(BELLAREN.Api.Session session, string function, object[] fnargs, BELLAREN.Api.ServiceFinishedEvent callback, object userdata) {
             // A zero timeout means the ten-minute default chosen in the constructor.
-            return BELLAREN.Api.Service.CallFunction(session, function, fnargs, callback, userdata, new System.TimeSpan(0, 0, 0, 0, 0));
+            return BELLAREN.Api.Service.CallFunction(session, function, fnargs, callback, userdata, System.TimeSpan.Zero);
         }
         
         /// <summary>
@@ -835,7 +834,7 @@ namespace BELLAREN.Api {
         }
         
         public static bool GetSessionForNTMLUser(BELLAREN.Api.Session session, BELLAREN.Api.ServiceFinishedEvent callback, object userdata = null) {
-            return BELLAREN.Api.Service.GetSessionForNTMLUser(session, callback, userdata, new System.TimeSpan(0, 0, 0, 0, 0));
+            return BELLAREN.Api.Service.GetSessionForNTMLUser(session, callback, userdata, System.TimeSpan.Zero);
         }
         
         public static bool GetSessionForNTMLUser(BELLAREN.Api.Session session, BELLAREN.Api.ServiceFinishedEvent callback, object userdata, System.TimeSpan timeout) {

@@ -60,7 +60,7 @@ namespace BELLAREN.Api
             {
                 // Serialization failures become an error result instead of propagating out of the
                 // transport layer.
-                return WrapObject((object)new ServiceError("Unable to Wrap ServiceResult: " + e.Message));
+                return WrapObject(new ServiceError("Unable to Wrap ServiceResult: " + e.Message));
             }
         }
         public static ServiceResult FromTransport(object o)
