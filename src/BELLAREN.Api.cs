@@ -279,8 +279,7 @@ namespace BELLAREN.Api {
                         }
                         // Only root-level tasks are returned, and the rest are reachable through
                         // SubTasks.
-                        pt = kidTasks[0];
-                        e1.Data = pt;
+                        e1.Data = kidTasks[0];
                     }
                     if ((this.getProjectTasksFinished != null)) {
                         this.getProjectTasksFinished(this, e1);
@@ -323,12 +322,10 @@ namespace BELLAREN.Api {
                     e1.Error = e.Error;
                     e1.UserData = userdata;
                     if ((BELLAREN.Api.Service.HandleError(e) != true)) {
-                        CreateWorkflowResult rslt = ((CreateWorkflowResult)(e.Result.ReturnValue));
-                        Workflow _wf = rslt.Workflow;
-                        _wf.Session = this;
-                        ProjectTasks _tsks = rslt.Tasks;
-                        e1.Workflow = _wf;
-                        e1.Tasks = _tsks;
+                        CreateWorkflowResult result = ((CreateWorkflowResult)(e.Result.ReturnValue));
+                        result.Workflow.Session = this;
+                        e1.Workflow = result.Workflow;
+                        e1.Tasks = result.Tasks;
                     }
                     if ((this.createWorkflowFinished != null)) {
                         this.createWorkflowFinished(this, e1);

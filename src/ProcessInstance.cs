@@ -321,11 +321,9 @@ namespace BELLAREN.Api
                     pe.Error = e.Error; pe.UserData = userdata;
                     if (!Service.HandleError(e))
                     {
-                        ProcessInstanceLog log = e.Result.ReturnValue as ProcessInstanceLog;
                         // Stays null when the call failed or the server returned something other
                         // than a log.
-                        pe.Log = log;
-                 
+                        pe.Log = e.Result.ReturnValue as ProcessInstanceLog;
                     }
                     if (ReadLogCompleted != null)
                         ReadLogCompleted(this, pe);

@@ -108,8 +108,7 @@ namespace BELLAREN.Api
 
                         // A direct cast, so a successful call whose return value is not a string
                         // throws inside the callback.
-                        string val = (string)e.Result.ReturnValue;
-                        pe.Url = val;
+                        pe.Url = (string)e.Result.ReturnValue;
                     }
                     if (GetDownloadUrlCompleted != null)
                         GetDownloadUrlCompleted(this, pe);

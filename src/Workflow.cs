@@ -47,8 +47,7 @@ namespace BELLAREN.Api
         /// </summary>
         public ProcessInstance CreateProcessInstance()
         {
-            ProcessInstance pi = new ProcessInstance(this);
-            return pi;
+            return new ProcessInstance(this);
         }
         public delegate void ProcessInstanceListLoadedEvent(object sender, ProcessInstanceListLoadedEventEventArgs e);
         public event ProcessInstanceListLoadedEvent ProcessInstanceListLoaded;

@@ -119,8 +119,7 @@ namespace BELLAREN.Api
                     WorkflowFormLoadedEventEventArgs piea = new WorkflowFormLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
                     if (Service.HandleError(e) == false)
                     {
-                        string xml = (string)e.Result.ReturnValue;
-                        piea.FormXml = xml;
+                        piea.FormXml = (string)e.Result.ReturnValue;
                     }
                     if (WorkflowFormLoaded != null) { WorkflowFormLoaded(this, piea); }
                 });
