@@ -284,10 +284,10 @@ namespace BELLAREN.Api
                     {
                         // A return value that is not an attribute collection, including null,
                         // leaves Attributes unchanged without raising an error.
-                        ProcessInstanceAttributes Attributes = e.Result.ReturnValue as ProcessInstanceAttributes;
-                        if (Attributes != null)
+                        ProcessInstanceAttributes loaded = e.Result.ReturnValue as ProcessInstanceAttributes;
+                        if (loaded != null)
                         {
-                            foreach (ProcessInstanceAttribute item in Attributes)
+                            foreach (ProcessInstanceAttribute item in loaded)
                             {
                                 this.Attributes.SetValue(item.Name, item.Value);
                             }

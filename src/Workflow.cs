@@ -69,7 +69,7 @@ namespace BELLAREN.Api
                 new object[] { names, startDate, endDate, states, attributes},
                 (s, e) =>
                 {
-                    ProcessInstanceListLoadedEventEventArgs pi2a = new ProcessInstanceListLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
+                    ProcessInstanceListLoadedEventEventArgs pilea = new ProcessInstanceListLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
                     if (Service.HandleError(e) == false)
                     {
                         List<ProcessInstance> pis = (List<ProcessInstance>)e.Result.ReturnValue;
@@ -78,9 +78,9 @@ namespace BELLAREN.Api
                             // Each instance needs the session before it can make its own calls.
                             p.SetSession(this.Session);
                         }
-                        pi2a.Data = pis;
+                        pilea.Data = pis;
                     }
-                    if (ProcessInstanceListLoaded != null) { ProcessInstanceListLoaded(this, pi2a); }
+                    if (ProcessInstanceListLoaded != null) { ProcessInstanceListLoaded(this, pilea); }
                 });
         }
     }

@@ -54,21 +54,21 @@ namespace BELLAREN.Api
             Service.CallFunction(this.session, "LoadWorkflow", new object[] { wfid },
                       (s, e) =>
                       {
-                          WorkflowLoadedEventEventArgs piea = new WorkflowLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
+                          WorkflowLoadedEventEventArgs wlea = new WorkflowLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
                           // On error the event still fires, with Workflow left null and Error set.
                           if (Service.HandleError(e) == false)
                           {
-                              Workflow pi = (Workflow)e.Result.ReturnValue;
+                              Workflow wf = (Workflow)e.Result.ReturnValue;
                               // The session is not part of the data contract, so it has to be
                               // attached after deserialization before the workflow can make
                               // further calls.
-                              pi.Session = this.session;
-                              piea.Workflow = pi;
-                              workflows.Add(pi);
+                              wf.Session = this.session;
+                              wlea.Workflow = wf;
+                              workflows.Add(wf);
                           }
                           // Raised on the callback path of CallFunction, so handlers must not
                           // assume they run on the caller's thread.
-                          if (WorkflowLoaded != null) { WorkflowLoaded(this, piea); }
+                          if (WorkflowLoaded != null) { WorkflowLoaded(this, wlea); }
                       });
         }
 
@@ -116,12 +116,12 @@ namespace BELLAREN.Api
             Service.CallFunction(this.session, "LoadWorkflowStartForm", new object[] { wfid },
                 (s, e) =>
                 {
-                    WorkflowFormLoadedEventEventArgs piea = new WorkflowFormLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
+                    WorkflowFormLoadedEventEventArgs wfea = new WorkflowFormLoadedEventEventArgs() { Error = e.Error, UserData = userdata };
                     if (Service.HandleError(e) == false)
                     {
-                        piea.FormXml = (string)e.Result.ReturnValue;
+                        wfea.FormXml = (string)e.Result.ReturnValue;
                     }
-                    if (WorkflowFormLoaded != null) { WorkflowFormLoaded(this, piea); }
+                    if (WorkflowFormLoaded != null) { WorkflowFormLoaded(this, wfea); }
                 });
         }
     }
